@@ -46,7 +46,9 @@ while ((line = Console.ReadLine()) != null)
             Console.WriteLine($"Spawned {arg}.");
             break;
         case "aim" when tv != null:
+            // Turning to look takes a frame.
             Aim(tv, arg);
+            GameHost.Frame(Frame);
             break;
         case "press":
             InputManager.instance.keysDown.Add(arg == "grab" ? InputKey.Grab : InputKey.Interact);
