@@ -72,6 +72,7 @@ namespace RepoTV
             AccessTools.FieldRefAccess<ItemEquippable, bool>("isEquipped");
 
         private Material screenMaterial;
+        private Material[] bodyMaterials;
         private RenderTexture renderTexture;
 
         private bool powered;
@@ -133,10 +134,10 @@ namespace RepoTV
             if (itemToggle) ToggleDisabled.Invoke(itemToggle) = true;
 
             // The body's second material is the screen.
-            var materials = bodyRenderer.materials;
+            var materials = bodyMaterials = bodyRenderer.materials;
             // Unity's renderer.materials returns per-renderer instances, so tinting this screen
             // leaves other sets untouched. With one material there is no screen and ApplyScreen
-            // does nothing.
+            // does nothing. OnDestroy destroys these instances.
             screenMaterial = materials.Length > 1 ? materials[1] : null;
 
             // Sized by the layout. There is no depth buffer because only video is blitted into it.
@@ -184,6 +185,8 @@ namespace RepoTV
                 renderTexture.Release();
                 Destroy(renderTexture);
             }
+            if (bodyMaterials != null)
+                foreach (var material in bodyMaterials) Destroy(material);
         }
 
         private void Update()

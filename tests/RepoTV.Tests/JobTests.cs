@@ -36,6 +36,12 @@ public class JobTests
         var tv = Spawn("Item Television");
         SwitchOn(tv);
         Assert.Equal("a.mp4", Shows(tv));
+
+        // The set's own material copies go with it.
+        var copies = tv.bodyRenderer.sharedMaterials;
+        Object.Destroy(tv.gameObject);
+        Wait(Frame);
+        Assert.All(copies, m => Assert.False(m));
     }
 
     [Fact]
