@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using REPOLib.Modules;
+using RepoTV.Model;
 using UnityEngine;
 
 namespace RepoTV
@@ -35,13 +36,13 @@ namespace RepoTV
             // to the back, base and neck boxes. The base becomes 0.924 × 0.0336 × 0.364, centred
             // at y 0.0168 so it rests on o. The neck then spans 0.0336 to 0.224.
             float panelBottom = 0.14f;
-            float panelTop = RepoTV.Model.FlatGeometry.PanelTop;
+            float panelTop = FlatGeometry.PanelTop;
             float scale = 1.4f;
             return new (string, Vector3, Vector3)[]
             {
                 ("8K Panel Collider", o + new Vector3(0, (panelBottom + panelTop) / 2, 0),
-                    new Vector3(RepoTV.Model.FlatGeometry.PanelW, panelTop - panelBottom, 0.08f)),
-                ("8K Back Collider", o + new Vector3(0, RepoTV.Model.FlatGeometry.ScreenCy - 0.05f * scale, -0.035f - 0.025f * scale),
+                    new Vector3(FlatGeometry.PanelW, panelTop - panelBottom, 0.08f)),
+                ("8K Back Collider", o + new Vector3(0, FlatGeometry.ScreenCy - 0.05f * scale, -0.035f - 0.025f * scale),
                     new Vector3(0.9f, 0.56f, 0.06f) * scale),
                 ("8K Base Collider", o + new Vector3(0, 0.012f * scale, 0),
                     new Vector3(0.66f, 0.024f, 0.26f) * scale),
@@ -54,15 +55,14 @@ namespace RepoTV
         {
             // This is the panel's vertical midpoint, the same centre the panel collider gets in
             // Boxes.
-            float centreY = (0.14f + RepoTV.Model.FlatGeometry.PanelTop) / 2;
-            var flat = RepoTV.Model.FlatGeometry.Build(false);
+            float centreY = (0.14f + FlatGeometry.PanelTop) / 2;
             TvPrefabBuilder.BuildTrackerTv(new TvPrefabBuilder.TrackerTvSpec
             {
                 PrefabName = ShopPrefabName,
                 DisplayName = "8K TV",
                 Description = "A 105 inch 8K flat-screen. Absolutely enormous. Plays whatever is in your Television Videos folders.",
-                Layout = RepoTV.Model.TvLayout.Flat,
-                Body = flat,
+                Layout = TvLayout.Flat,
+                Body = FlatGeometry.Build(false),
                 Boxes = Boxes(Vector3.zero),
                 Centre = new Vector3(0, centreY, 0),
                 GrabPoint = new Vector3(0, centreY, 0.03f),
@@ -85,20 +85,20 @@ namespace RepoTV
                 throw new Exception("TV materials missing (the TV item failed to build).");
             }
 
-            GameObject baked = Resources.Load<GameObject>(LootBasePath);
-            if (baked == null)
+            GameObject baseValuable = Resources.Load<GameObject>(LootBasePath);
+            if (baseValuable == null)
             {
                 throw new Exception("Base valuable \"" + LootBasePath + "\" not found. The game may have been updated.");
             }
 
-            GameObject prefab = UnityEngine.Object.Instantiate(baked, TvPrefabBuilder.Holder.transform);
+            GameObject prefab = UnityEngine.Object.Instantiate(baseValuable, TvPrefabBuilder.Holder.transform);
             prefab.name = LootPrefabName;
             int layer = prefab.layer;
             Transform root = prefab.transform;
 
             // Keep one of the base valuable's solid box colliders at the root as the
             // template for the TV's boxes, and drop the base valuable's model.
-            Transform baked3d = root.Find("Object");
+            Transform baseModel = root.Find("Object");
             // Trigger colliders are skipped so that the template is a solid box.
             BoxCollider baseCol = prefab.GetComponentsInChildren<BoxCollider>(true).FirstOrDefault(b => !b.isTrigger);
             if (baseCol == null)
@@ -106,11 +106,11 @@ namespace RepoTV
                 throw new Exception("Base valuable has no collider to copy.");
             }
 
-            GameObject mesh = baseCol.gameObject;
+            GameObject templateBox = baseCol.gameObject;
             // The collider is moved to the root before "Object" is destroyed, because it may sit
             // under that object and would be destroyed with it.
-            mesh.transform.SetParent(root, false);
-            if (baked3d) { UnityEngine.Object.DestroyImmediate(baked3d.gameObject); }
+            templateBox.transform.SetParent(root, false);
+            if (baseModel) { UnityEngine.Object.DestroyImmediate(baseModel.gameObject); }
 
             // The same offset moves the boxes, the TV and the centre of mass, so all three stay
             // together.
@@ -120,7 +120,7 @@ namespace RepoTV
             {
                 // The first box reuses the template and the rest clone it. Each clone carries a
                 // BoxCollider, so col is never null.
-                GameObject part = i == 0 ? mesh : UnityEngine.Object.Instantiate(mesh, root);
+                GameObject part = i == 0 ? templateBox : UnityEngine.Object.Instantiate(templateBox, root);
                 part.name = boxes[i].Name;
                 part.transform.localPosition = boxes[i].Centre;
                 part.transform.localRotation = Quaternion.identity;
@@ -131,7 +131,7 @@ namespace RepoTV
                 col.size = Vector3.one;
             }
 
-            TvPrefabBuilder.AddTv(prefab, root, o, layer, RepoTV.Model.TvLayout.Flat, RepoTV.Model.FlatGeometry.Build(false));
+            TvPrefabBuilder.AddTv(prefab, root, o, layer, TvLayout.Flat, FlatGeometry.Build(false));
 
             // Physics-only centre-of-mass correction.
             TvPrefabBuilder.NewChild(root, "Center of Mass", layer, o + new Vector3(0, 0.35f, 0));
