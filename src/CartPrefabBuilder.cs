@@ -253,10 +253,10 @@ namespace RepoTV
                 CartGeometry.Build(), "RepoTV AV Cart");
             av.AddComponent<MeshRenderer>().sharedMaterial = TvPrefabBuilder.BodyMat;
 
-            var tvAdd = TvPrefabBuilder.AddTv(prefab, root, R(tvOffset), layer, null, null);
+            var controller = TvPrefabBuilder.AddTv(prefab, root, R(tvOffset), layer, null, null);
             // The TV's position was mapped through R, and its orientation gets the same quarter
             // turn here.
-            tvAdd.tvRoot.localRotation = AvToCart;
+            controller.tvRoot.localRotation = AvToCart;
 
             // The cart gets its own Item asset, cloned from the Medium Cart's.
             Item item = TvPrefabBuilder.CloneItem(
