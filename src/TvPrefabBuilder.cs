@@ -319,12 +319,10 @@ static class TvPrefabBuilder
 
         ScreenMat = MakeScreenMaterial(baseDisplay, body);
 
-        var off = new Material(body) { name = "RepoTV LED Off" };
-        LedOffMat = off;
+        LedOffMat = new Material(body) { name = "RepoTV LED Off" };
         LedOffMat.SetTexture("_BaseTexture", UnityConvert.Solid(new Color32(60, 14, 10, 255), "RepoTV LED Off"));
 
-        var on = new Material(body) { name = "RepoTV LED On" };
-        LedOnMat = on;
+        LedOnMat = new Material(body) { name = "RepoTV LED On" };
         LedOnMat.SetTexture("_BaseTexture", UnityConvert.Solid(new Color32(255, 60, 40, 255), "RepoTV LED On"));
         LedOnMat.SetTexture("_EmissionTexture", UnityConvert.Solid(new Color32(255, 255, 255, 255), "RepoTV White"));
         // Emission above 1 makes the lit LED brighter than plain white, with red dominant.
@@ -351,22 +349,20 @@ static class TvPrefabBuilder
         // submesh 1 is the screen.
         bodyRenderer.sharedMaterials = new[] { BodyMat, ScreenMat };
 
-        // Discard slot for parts whose renderer is not needed.
-        MeshRenderer r;
-        var up = Part("Channel Up", layout.BuildControl(TvGeometry.Control.ChannelUp), V(TvGeometry.Control.ChannelUp), BodyMat, out r);
-        var down = Part("Channel Down", layout.BuildControl(TvGeometry.Control.ChannelDown), V(TvGeometry.Control.ChannelDown), BodyMat, out r);
-        var volume = Part("Volume Knob", layout.BuildControl(TvGeometry.Control.Volume), V(TvGeometry.Control.Volume), BodyMat, out r);
-        var power = Part("Power Button", layout.BuildControl(TvGeometry.Control.Power), V(TvGeometry.Control.Power), BodyMat, out r);
+        var up = Part("Channel Up", layout.BuildControl(TvGeometry.Control.ChannelUp), V(TvGeometry.Control.ChannelUp), BodyMat, out _);
+        var down = Part("Channel Down", layout.BuildControl(TvGeometry.Control.ChannelDown), V(TvGeometry.Control.ChannelDown), BodyMat, out _);
+        var volume = Part("Volume Knob", layout.BuildControl(TvGeometry.Control.Volume), V(TvGeometry.Control.Volume), BodyMat, out _);
+        var power = Part("Power Button", layout.BuildControl(TvGeometry.Control.Power), V(TvGeometry.Control.Power), BodyMat, out _);
 
         Part("Power LED", TvGeometry.BuildLed(), UnityConvert.V(layout.LedPos), LedOffMat, out var led);
 
-        var bright = Part("Brightness Slider", layout.BuildControl(TvGeometry.Control.Brightness), V(TvGeometry.Control.Brightness), BodyMat, out r);
+        var bright = Part("Brightness Slider", layout.BuildControl(TvGeometry.Control.Brightness), V(TvGeometry.Control.Brightness), BodyMat, out _);
 
         var switchPos = V(TvGeometry.Control.Shuffle);
-        var shuffleSwitch = Part("Random Switch", layout.BuildControl(TvGeometry.Control.Shuffle), switchPos, BodyMat, out r);
+        var shuffleSwitch = Part("Random Switch", layout.BuildControl(TvGeometry.Control.Shuffle), switchPos, BodyMat, out _);
         // The lever sits 0.004 control units in front of the switch, scaled by cs like the parts
         // themselves, and is tilted -32 degrees.
-        var shuffleLever = Part("Random Lever", TvGeometry.BuildShuffleLever(), switchPos + new Vector3(0, 0, 0.004f * cs), BodyMat, out r);
+        var shuffleLever = Part("Random Lever", TvGeometry.BuildShuffleLever(), switchPos + new Vector3(0, 0, 0.004f * cs), BodyMat, out _);
         shuffleLever.localRotation = Quaternion.Euler(-32f, 0, 0);
 
         var speaker = NewChild(tv, "TV Speaker", layer, UnityConvert.V(layout.SpeakerPos));
@@ -479,8 +475,7 @@ static class TvPrefabBuilder
 
         if (baseDisplay != null)
         {
-            var s = new Material(baseDisplay) { name = "RepoTV Screen" };
-            screenMat = s;
+            screenMat = new Material(baseDisplay) { name = "RepoTV Screen" };
             screenMat.DisableKeyword("_ALPHABLEND_ON");
             if (screenMat.HasProperty("_SrcBlend")) { screenMat.SetFloat("_SrcBlend", (float)UnityEngine.Rendering.BlendMode.One); }
             if (screenMat.HasProperty("_DstBlend")) { screenMat.SetFloat("_DstBlend", (float)UnityEngine.Rendering.BlendMode.Zero); }
@@ -498,7 +493,7 @@ static class TvPrefabBuilder
         }
 
         // Every screen starts showing the powered-off texture.
-        screenMat.mainTexture = RepoTV.TvPrefabBuilder.ScreenOff;
+        screenMat.mainTexture = ScreenOff;
         return screenMat;
     }
 
