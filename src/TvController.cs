@@ -661,7 +661,7 @@ namespace RepoTV
         /// </summary>
         internal static int GrabCaptureFrame = -100;
 
-        private const float SwitchDown = -32f;
+        internal const float SwitchDown = -32f;
 
         private void Animate()
         {

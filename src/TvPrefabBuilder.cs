@@ -361,9 +361,9 @@ static class TvPrefabBuilder
         var switchPos = V(TvGeometry.Control.Shuffle);
         var shuffleSwitch = Part("Random Switch", layout.BuildControl(TvGeometry.Control.Shuffle), switchPos, BodyMat, out _);
         // The lever sits 0.004 control units in front of the switch, scaled by cs like the parts
-        // themselves, and is tilted -32 degrees.
+        // themselves, and is tilted to the shuffle-off position (-32 degrees).
         var shuffleLever = Part("Random Lever", TvGeometry.BuildShuffleLever(), switchPos + new Vector3(0, 0, 0.004f * cs), BodyMat, out _);
-        shuffleLever.localRotation = Quaternion.Euler(-32f, 0, 0);
+        shuffleLever.localRotation = Quaternion.Euler(TvController.SwitchDown, 0, 0);
 
         var speaker = NewChild(tv, "TV Speaker", layer, UnityConvert.V(layout.SpeakerPos));
         var audio = speaker.AddComponent<AudioSource>();
