@@ -134,11 +134,11 @@ namespace RepoTV
             if (itemToggle) ToggleDisabled.Invoke(itemToggle) = true;
 
             // The body's second material is the screen.
-            var materials = bodyMaterials = bodyRenderer.materials;
+            bodyMaterials = bodyRenderer.materials;
             // Unity's renderer.materials returns per-renderer instances, so tinting this screen
             // leaves other sets untouched. With one material there is no screen and ApplyScreen
             // does nothing. OnDestroy destroys these instances.
-            screenMaterial = materials.Length > 1 ? materials[1] : null;
+            screenMaterial = bodyMaterials.Length > 1 ? bodyMaterials[1] : null;
 
             // Sized by the layout. There is no depth buffer because only video is blitted into it.
             renderTexture = new RenderTexture(Layout.RenderWidth, Layout.RenderHeight, 0, RenderTextureFormat.ARGB32, RenderTextureReadWrite.sRGB)
