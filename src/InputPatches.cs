@@ -81,7 +81,7 @@ namespace RepoTV
             }
 
             var purchased = StatsManager.instance.itemsPurchased;
-            foreach (var name in new[] { "Item Television" })
+            foreach (var name in new[] { TvPrefabBuilder.PrefabName })
             {
                 // Names the game's item dictionary does not know are skipped, so a TV that failed
                 // to register is never granted.
